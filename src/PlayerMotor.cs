@@ -1,0 +1,15 @@
+using UnityEngine;
+
+public class PlayerMotor : MonoBehaviour
+{
+    float speed = 100;
+
+    void Update()
+    {
+        // Scaling by deltaTime makes speed units per second, independent of frame rate.
+        float z = Input.GetAxis("Vertical") * speed * Time.deltaTime;
+        float x = Input.GetAxis("Horizontal") * speed * Time.deltaTime;
+        // When WASD pressed push sprite in that direction
+        transform.Translate(x, 0, z);
+    }
+}
