@@ -7,9 +7,11 @@ public partial class CopyofObjectController : MonoBehaviour {
     public GameObject lightsaber;
     public float MovementSpeed = 5f;
     public float RotationSpeed = 1f;
+    private Vector3 FVec, BVec, LVec, RVec;
     public float ScaleMod = 500;
     public float ScaleMax = 15;
 
+    private Vector3 lightsaberBaseOffset;
     private float lightsaberBaseYScale;
     private float cameraSize;
 

@@ -132,7 +132,7 @@ public class GameClient : MonoBehaviour {
                 players[positions[i].connectionID].avatar.transform.rotation = Quaternion.Euler(newRot.x, newRot.y, newRot.z);
                 Debug.Log(players[positions[i].connectionID].avatar.name + "'s position is " + newPos);
 
-                players[positions[i].connectionID].avatar.GetComponent<GenericPlayerInterface>().ServerUpdate(newPos, newRot.z, 0);
+                players[positions[i].connectionID].avatar.GetComponent<GenericPlayerInterface>().ServerUpdate(newPos, newRot.z, positions[i].score);
             }
         }
 
@@ -150,9 +150,10 @@ public class GameClient : MonoBehaviour {
         pt.yPos = p.y;
         pt.zPos = p.z;
 
-        pt.xRot = players[ourClientId].avatar.transform.rotation.x;
-        pt.yRot = players[ourClientId].avatar.transform.rotation.y;
-        pt.zRot = players[ourClientId].avatar.transform.rotation.z;
+        pt.xRot = players[ourClientId].avatar.transform.rotation.eulerAngles.x;
+        pt.yRot = players[ourClientId].avatar.transform.rotation.eulerAngles.y;
+        pt.zRot = players[ourClientId].avatar.transform.rotation.eulerAngles.z;
+        pt.score = ScoreManager.score;
 
         Send(pt, unreliableChannel);
     }

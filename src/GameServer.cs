@@ -11,6 +11,7 @@ class GameServerClient {
     public string playerName;
     public Vector3 position;
     public Vector3 rotation;
+    public float score;
 }
 
 
@@ -67,7 +68,7 @@ public class GameServer : MonoBehaviour {
                 object message = formatter.Deserialize(stream);
                 if (message.GetType() == typeof(TransformInfo)) {
                     TransformInfo mess = (TransformInfo)message;
-                    OnMyPosition(recConnectionID, mess.xPos, mess.yPos, mess.zPos, mess.xRot, mess.yRot, mess.zRot);
+                    OnMyPosition(recConnectionID, mess.xPos, mess.yPos, mess.zPos, mess.xRot, mess.yRot, mess.zRot, mess.score);
                 }
                 else if (message.GetType() == typeof(Name)) {
                     Name mess = (Name)message;
@@ -86,10 +87,11 @@ public class GameServer : MonoBehaviour {
         }
     }
 
-    private void OnMyPosition(int cnnId, float x, float y, float z, float rx, float ry, float rz) {
+    private void OnMyPosition(int cnnId, float x, float y, float z, float rx, float ry, float rz, float score) {
 
         clients.Find(a => a.connectionID == cnnId).position = new Vector3(x, y, z);
         clients.Find(a => a.connectionID == cnnId).rotation = new Vector3(rx, ry, rz);
+        clients.Find(a => a.connectionID == cnnId).score = score;
 
         List<TransformInfo> packetsToForward = new List<TransformInfo>();
         foreach (GameServerClient c in clients) {
@@ -99,6 +101,7 @@ public class GameServer : MonoBehaviour {
             p.yPos = c.position.y;
             p.zPos = c.position.z;
             p.zRot = c.rotation.z;
+            p.score = c.score;
             packetsToForward.Add(p);
         }
 

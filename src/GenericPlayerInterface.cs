@@ -9,7 +9,9 @@ public partial class GenericPlayerInterface : MonoBehaviour {
     public float ScaleMax = 10;
     public float SpeedScaleMod = 100;
 
+    private Vector3 lightsaberBaseOffset;
     private float lightsaberBaseYScale;
+    private Vector3 currPos;
 
 	// Use this for initialization
 	void Start () {

@@ -9,6 +9,7 @@ public partial class NetworkPlayerController : NetworkBehaviour {
 	public GameObject lightsaber;
 	public GameObject lightsaberHolder;
 	
+	private Vector3 lightsaberBaseOffset;
 	private float lightsaberBaseYScale;
 	
 	private float cameraSize;
@@ -39,6 +40,8 @@ public partial class NetworkPlayerController : NetworkBehaviour {
 	float vin;
 	float hin;
 	float r;
+	Vector3 mouse;
+	Vector3 screenPoint;
 	[SyncVar]
 	public bool keyRotate = false;
 
@@ -310,5 +313,19 @@ public partial class NetworkPlayerController : NetworkBehaviour {
 
 	void UNetVersion(){
 
+	}
+
+	public int Networkscore {
+		get { return score; }
+		set { score = value; }
+	}
+
+	public int Networkhiscore {
+		get { return hiscore; }
+		set { hiscore = value; }
+	}
+
+	public void CallCmdToggleActive() {
+		CmdToggleActive();
 	}
 }

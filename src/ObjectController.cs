@@ -10,6 +10,7 @@ public partial class ObjectController : MonoBehaviour
 
 	public float ScaleMod = 500;
 
+	Vector3 lightsaberBaseOffset;
 	float lightsaberBaseYScale;
 	const float lightsaberPixSize = 256;
 	

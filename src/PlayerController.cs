@@ -9,6 +9,7 @@ public partial class PlayerController : MonoBehaviour
 	public GameObject follower;
 	public GameObject lightsaber;
 	
+	Vector3 lightsaberBaseOffset;
 	float lightsaberBaseYScale;
 	
 	float cameraSize;

@@ -10,6 +10,6 @@ public class PlayerMotor : MonoBehaviour
         float z = Input.GetAxis("Vertical") * speed * Time.deltaTime;
         float x = Input.GetAxis("Horizontal") * speed * Time.deltaTime;
         // When WASD pressed push sprite in that direction
-        transform.Translate(x, 0, z);
+        transform.Translate(x, z, 0);
     }
 }

@@ -22,6 +22,10 @@ public class ScoreManager : MonoBehaviour
     void Update()
     {
         text.text = "Score: " + score;
+        if (score > 0 && !trigger)
+        {
+            StartCoroutine(ScoreDecay());
+        }
     }
 
     /// <summary>

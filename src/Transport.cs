@@ -14,6 +14,7 @@ public class Transport : MonoBehaviour {
     [SerializeField] int socketID;
     [SerializeField] int connectionID;
 
+    [SerializeField] string serverAddress = "192.168.1.188";
     [SerializeField] int socketPort = 8888;
     [SerializeField] int maxConnections = 10;
     [SerializeField] int bufferSize = 1024;
@@ -84,7 +85,7 @@ public class Transport : MonoBehaviour {
     {
         byte error;
         // Returns before the handshake finishes; completion arrives later as a ConnectEvent.
-        connectionID = NetworkTransport.Connect(socketID, "192.168.1.188", socketPort, 0, out error);
+        connectionID = NetworkTransport.Connect(socketID, serverAddress, socketPort, 0, out error);
         Debug.Log("Connected to server. ConnectionID: " + connectionID);
     }
 
