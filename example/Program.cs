@@ -26,6 +26,7 @@ public static class Program {
 			Console.WriteLine("HUD " + Object.FindObjectsOfType<Text>()[0].text);
 		} else if (scene == "server") {
 			Make("GameServer", null, typeof(GameServer));
+			Run(0.05f);
 			Console.WriteLine("server on port 6789");
 			Run(float.PositiveInfinity);
 		} else if (scene == "client" && args.Length > 1) {
