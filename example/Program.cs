@@ -204,7 +204,7 @@ public static class Program {
 	// The hosted duel: a dummy, and two players of one prefab, the local one and a remote client's.
 	public static (NetworkPlayerController local, NetworkPlayerController remote) Duel() {
 		var (camera, vWall, hWall) = Common();
-		Make("Dummy", null, "tag", "GenericPlayerObject", typeof(CircleCollider2D));
+		Make("Dummy", null, "localPosition", new Vector3(0, -10, 0), "tag", "GenericPlayerObject", typeof(CircleCollider2D));
 		GameObject player = GameObject.Prefab("NetworkPlayer");
 		GameObject follower = Make("Follower", player, typeof(SpriteRenderer));
 		GameObject holder = Make("Holder", player, "tag", "Player", typeof(Rigidbody2D), typeof(CapsuleCollider2D), typeof(CircleCollider2D));
