@@ -13,12 +13,10 @@ namespace UnityEngine.Networking {
 	public enum NetworkEventType { DataEvent, ConnectEvent, DisconnectEvent, Nothing }
 
 	public class ConnectionConfig {
-		readonly List<QosType> channels = new List<QosType>();
+		byte channels;
 
-		public byte AddChannel(QosType value) {
-			channels.Add(value);
-			return (byte)(channels.Count - 1);
-		}
+		// Channels are kept as ids only: every packet goes out the same way.
+		public byte AddChannel(QosType value) => channels++;
 	}
 
 	public class HostTopology {

@@ -43,13 +43,11 @@ namespace UnityEngine {
 			return copy;
 		}
 
+		// The scripts destroy whole objects only.
 		public static void Destroy(Object obj) {
-			if (obj is GameObject go) {
-				foreach (GameObject o in go.Tree()) Engine.objects.Remove(o);
-				go.transform.parent = null;
-			} else if (obj is Component c) {
-				c.gameObject.components.Remove(c);
-			}
+			var go = (GameObject)obj;
+			foreach (GameObject o in go.Tree()) Engine.objects.Remove(o);
+			go.transform.parent = null;
 		}
 
 		// Host side: the live components of a type.
@@ -96,8 +94,6 @@ namespace UnityEngine {
 			components.Add(c);
 			return c;
 		}
-
-		public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
 		public Component AddComponent(Type type) {
 			Component c = Add(type);
