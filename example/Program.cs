@@ -50,6 +50,7 @@ public static class Program {
 			NetworkTransport.Disconnect(Get<int>(transport, "socketID"), Get<int>(transport, "connectionID"), out byte error);
 			Run(0.2f);
 		} else if (scene == "duel") {
+			// About 60 frames a second, as a player's game runs: the duel's speeds are worked out per frame.
 			var (local, remote) = Duel();
 			Run(0.1f, sleep: 16);
 			remote.CmdToggleActive(); // the remote player's Start, as its command arrives
