@@ -71,52 +71,54 @@ public class GameClient : MonoBehaviour {
         int recHostID;
         int recConnectionID;
         int recChannelID;
-        byte[] recBuffer = new byte[1024];
-        int bufferSize = 1024;
+        byte[] recBuffer = new byte[4096];
+        int bufferSize = 4096;
         int dataSize;
         byte recError;
-        NetworkEventType types = NetworkTransport.Receive(out recHostID, out recConnectionID, out recChannelID, recBuffer, bufferSize, out dataSize, out recError);
-        switch (types) {
-            case NetworkEventType.DataEvent:
-                Stream stream = new MemoryStream(recBuffer);
-                BinaryFormatter formatter = new BinaryFormatter();
-                formatter.Binder = new MessageBinder();
-                object message = formatter.Deserialize(stream);
-                if (message.GetType() == typeof(AskName)) {
-                    AskName askName = (AskName)message;
-                    OnAskName(askName);
-                }
-                else if (message.GetType() == typeof(CNN)) {
-                    CNN cnn = (CNN)message;
-                    SpawnPlayer(cnn.playerName, cnn.connectionID);
-                }
-                else if (message.GetType() == typeof(Disconnect)) {
-                    Disconnect disconnect = (Disconnect)message;
-                    PlayerDisconnected(disconnect.connectionID);
-                }
-                else if (message.GetType() == typeof(AskPosition)) {
-                    AskPosition askPosition = (AskPosition)message;
-                    OnAskPosition(askPosition);
-                }
-                else if (message.GetType() == typeof(UpdateEveryoneElse)) {
-                    UpdateEveryoneElse updateEveryoneElse = (UpdateEveryoneElse)message;
-                    OnUpdateEveryoneElse(updateEveryoneElse);
-                }
-                else {
-                    Debug.Log("Unrecognizable message...");
-                }
-                break;
-            case NetworkEventType.ConnectEvent:
-                break;
-            case NetworkEventType.DisconnectEvent:
-                break;
+        NetworkEventType types;
+        while ((types = NetworkTransport.Receive(out recHostID, out recConnectionID, out recChannelID, recBuffer, bufferSize, out dataSize, out recError)) != NetworkEventType.Nothing) {
+            switch (types) {
+                case NetworkEventType.DataEvent:
+                    Stream stream = new MemoryStream(recBuffer);
+                    BinaryFormatter formatter = new BinaryFormatter();
+                    formatter.Binder = new MessageBinder();
+                    object message = formatter.Deserialize(stream);
+                    if (message.GetType() == typeof(AskName)) {
+                        AskName askName = (AskName)message;
+                        OnAskName(askName);
+                    }
+                    else if (message.GetType() == typeof(CNN)) {
+                        CNN cnn = (CNN)message;
+                        SpawnPlayer(cnn.playerName, cnn.connectionID);
+                    }
+                    else if (message.GetType() == typeof(Disconnect)) {
+                        Disconnect disconnect = (Disconnect)message;
+                        PlayerDisconnected(disconnect.connectionID);
+                    }
+                    else if (message.GetType() == typeof(AskPosition)) {
+                        AskPosition askPosition = (AskPosition)message;
+                        OnAskPosition(askPosition);
+                    }
+                    else if (message.GetType() == typeof(UpdateEveryoneElse)) {
+                        UpdateEveryoneElse updateEveryoneElse = (UpdateEveryoneElse)message;
+                        OnUpdateEveryoneElse(updateEveryoneElse);
+                    }
+                    else {
+                        Debug.Log("Unrecognizable message...");
+                    }
+                    break;
+                case NetworkEventType.ConnectEvent:
+                    break;
+                case NetworkEventType.DisconnectEvent:
+                    break;
+            }
         }
     }
 
     private void OnUpdateEveryoneElse(UpdateEveryoneElse uee) {
         List<TransformInfo> positions = uee.playerTransforms;
         for (int i = 0; i < positions.Count; i++) {
-            if (ourClientId != positions[i].connectionID) {
+            if (ourClientId != positions[i].connectionID && players.ContainsKey(positions[i].connectionID)) {
                 Vector3 newPos = Vector3.zero;
                 newPos.x = positions[i].xPos;
                 newPos.y = positions[i].yPos;
@@ -203,7 +205,10 @@ public class GameClient : MonoBehaviour {
     }
 
     private void PlayerDisconnected(int cnnId) {
-        Destroy(players[cnnId].avatar);
+        if (!players.ContainsKey(cnnId))
+            return;
+
+        Destroy(players[cnnId].avatar.transform.parent.gameObject);
         players.Remove(cnnId);
     }
 

@@ -7,6 +7,7 @@ using System.Runtime.Serialization.Formatters.Binary;
 
 
 class GameServerClient {
+    public int hostID;
     public int connectionID;
     public string playerName;
     public Vector3 position;
@@ -56,28 +57,30 @@ public class GameServer : MonoBehaviour {
         int bufferSize = 1024;
         int dataSize;
         byte recError;
-        NetworkEventType types = NetworkTransport.Receive(out recHostID, out recConnectionID, out recChannelID, recBuffer, bufferSize, out dataSize, out recError);
-        switch (types) {
-            case NetworkEventType.ConnectEvent:
-                OnConnection(recConnectionID);
-                break;
-            case NetworkEventType.DataEvent:
-                Stream stream = new MemoryStream(recBuffer);
-                BinaryFormatter formatter = new BinaryFormatter();
-                formatter.Binder = new MessageBinder();
-                object message = formatter.Deserialize(stream);
-                if (message.GetType() == typeof(TransformInfo)) {
-                    TransformInfo mess = (TransformInfo)message;
-                    OnMyPosition(recConnectionID, mess.xPos, mess.yPos, mess.zPos, mess.xRot, mess.yRot, mess.zRot, mess.score);
-                }
-                else if (message.GetType() == typeof(Name)) {
-                    Name mess = (Name)message;
-                    OnNameIs(recConnectionID, mess.playerName);
-                }
-                break;
-            case NetworkEventType.DisconnectEvent:
-                OnDisconnection(recConnectionID);
-                break;
+        NetworkEventType types;
+        while ((types = NetworkTransport.Receive(out recHostID, out recConnectionID, out recChannelID, recBuffer, bufferSize, out dataSize, out recError)) != NetworkEventType.Nothing) {
+            switch (types) {
+                case NetworkEventType.ConnectEvent:
+                    OnConnection(recHostID, recConnectionID);
+                    break;
+                case NetworkEventType.DataEvent:
+                    Stream stream = new MemoryStream(recBuffer);
+                    BinaryFormatter formatter = new BinaryFormatter();
+                    formatter.Binder = new MessageBinder();
+                    object message = formatter.Deserialize(stream);
+                    if (message.GetType() == typeof(TransformInfo)) {
+                        TransformInfo mess = (TransformInfo)message;
+                        OnMyPosition(recConnectionID, mess.xPos, mess.yPos, mess.zPos, mess.xRot, mess.yRot, mess.zRot, mess.score);
+                    }
+                    else if (message.GetType() == typeof(Name)) {
+                        Name mess = (Name)message;
+                        OnNameIs(recConnectionID, mess.playerName);
+                    }
+                    break;
+                case NetworkEventType.DisconnectEvent:
+                    OnDisconnection(recConnectionID);
+                    break;
+            }
         }
 
         if (Time.time - lastMovementUpdate > movementUpdateRate) {
@@ -123,8 +126,9 @@ public class GameServer : MonoBehaviour {
         Send(cnn, reliableChannel, clients);
     }
 
-    private void OnConnection(int cnnId) {
+    private void OnConnection(int hostId, int cnnId) {
         GameServerClient c = new GameServerClient();
+        c.hostID = hostId;
         c.connectionID = cnnId;
         c.playerName = "TEMP";
         clients.Add(c);
@@ -162,14 +166,13 @@ public class GameServer : MonoBehaviour {
     }
 
     private void Send(object message, int channelID, List<GameServerClient> c) {
-        byte[] msg = new byte[1024];
-
-        Stream stream = new MemoryStream(msg);
+        MemoryStream stream = new MemoryStream();
         BinaryFormatter formatter = new BinaryFormatter();
         formatter.Serialize(stream, message);
+        byte[] msg = stream.ToArray();
 
         foreach (GameServerClient sc in c) {
-            NetworkTransport.Send(hostID, sc.connectionID, channelID, msg, 1024, out error);
+            NetworkTransport.Send(sc.hostID, sc.connectionID, channelID, msg, msg.Length, out error);
         }
     }
 

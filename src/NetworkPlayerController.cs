@@ -148,6 +148,7 @@ public partial class NetworkPlayerController : NetworkBehaviour {
 
 	//Used to change the camera target locally when the CmdToggleActive changes the server version
 	public void ActiveCamera(bool isActive) {
+		active = isActive;
 		if (isLocalPlayer) {
 			Camera.main.GetComponent<FollowObject>().setTarget(isActive ? lightsaberHolder.transform : transform);
 		}

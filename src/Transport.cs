@@ -40,7 +40,7 @@ public class Transport : MonoBehaviour {
 	
 	// Update is called once per frame
 	void Update () {
-        // Receive returns one queued event per call, so one event is handled per frame.
+        // Receive returns one queued event per call, so ReceiveMessages handles them all each frame.
         ReceiveMessages();
 	}
 
@@ -53,30 +53,33 @@ public class Transport : MonoBehaviour {
         int dataSize;
         byte error;
         // bufferSize is passed as the buffer length and must not exceed the 1024-byte array.
-        NetworkEventType recNetEvent = NetworkTransport.Receive(out recieveSocketID, out recConnectionID, out channelID, receivedBuffer, bufferSize, out dataSize, out error);
-        switch(recNetEvent)
+        NetworkEventType recNetEvent;
+        while ((recNetEvent = NetworkTransport.Receive(out recieveSocketID, out recConnectionID, out channelID, receivedBuffer, bufferSize, out dataSize, out error)) != NetworkEventType.Nothing)
         {
+            switch(recNetEvent)
+            {
             
-            case NetworkEventType.ConnectEvent:
-                Debug.Log("Connection Event Received");
+                case NetworkEventType.ConnectEvent:
+                    Debug.Log("Connection Event Received");
                 
-                break;
+                    break;
             
-            case NetworkEventType.DataEvent:
-                Stream stream = new MemoryStream(receivedBuffer);
-                BinaryReader reader = new BinaryReader(stream);
-                // ReadString expects a length prefix, as BinaryWriter.Write(string) writes it.
-                string mssg = reader.ReadString();
-                Debug.Log("Message Received: " + mssg);
-                break;
+                case NetworkEventType.DataEvent:
+                    Stream stream = new MemoryStream(receivedBuffer);
+                    BinaryReader reader = new BinaryReader(stream);
+                    // ReadString expects a length prefix, as BinaryWriter.Write(string) writes it.
+                    string mssg = reader.ReadString();
+                    Debug.Log("Message Received: " + mssg);
+                    break;
 
 
-            case NetworkEventType.DisconnectEvent:
-                Debug.Log("Client disconnected");
-                break;
+                case NetworkEventType.DisconnectEvent:
+                    Debug.Log("Client disconnected");
+                    break;
 
-            case NetworkEventType.Nothing:
-                break;
+                case NetworkEventType.Nothing:
+                    break;
+            }
         }
     }
 #endregion

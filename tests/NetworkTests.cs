@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.Networking;
 using Xunit;
@@ -24,7 +26,7 @@ public class NetworkTests {
 	// The test process is Alice's client; the server and Bob's client run as processes of their own.
 	[Fact]
 	public void ServerRelaysJoinsPositionsFacingScoresAndLeaves() {
-		Process server = Start("server"), bob = null;
+		Process server = Start("server"), bob = null, carol = null;
 		var bobSees = new List<string>();
 		try {
 			Assert.Equal("server on port 6789", server.StandardOutput.ReadLine());
@@ -34,7 +36,8 @@ public class NetworkTests {
 			bob.OutputDataReceived += (sender, e) => { lock (bobSees) bobSees.Add(e.Data ?? ""); };
 			bob.BeginOutputReadLine();
 			bool turned = false;
-			Program.Run(3, () => turned |= Avatar("Bob")?.rotation.eulerAngles.z is > 5 and < 355);
+			// Alice's game runs at a player's 60 frames a second.
+			Program.Run(3, () => turned |= Avatar("Bob")?.rotation.eulerAngles.z is > 5 and < 355, 16);
 			Assert.Equal(new[] { "Alice", "Bob" }, Object.FindObjectsOfType<TextMesh>().Select(label => label.text).OrderBy(n => n));
 			Assert.Null(GameObject.Find("NameAsker"));
 			Assert.True(Avatar("Bob").position.x > 5);
@@ -42,6 +45,14 @@ public class NetworkTests {
 			// Bob's saber hit Alice as he spawned on her: his score comes through as a longer saber.
 			Assert.True(Avatar("Bob").GetComponentInChildren<GenericLightsaberScript>().transform.localScale.y > 1.2f);
 			lock (bobSees) Assert.Contains(bobSees, line => line.StartsWith("players:") && line.Contains("Alice at"));
+
+			// Carol joins, then stops her client: Alice drops her within a second.
+			(carol = Start("client", "Carol")).BeginOutputReadLine();
+			Program.Run(3, null, 16, () => Avatar("Carol") != null);
+			Assert.NotNull(Avatar("Carol"));
+			Process.Start("kill", $"-TERM {carol.Id}").WaitForExit();
+			Program.Run(1, null, 16, () => Avatar("Carol") == null);
+			Assert.Null(Avatar("Carol"));
 
 			NetworkTransport.Shutdown();
 			var clock = Stopwatch.StartNew();
@@ -51,6 +62,37 @@ public class NetworkTests {
 			Assert.Contains("Bob at", last());
 		} finally {
 			server.Kill();
+			bob?.Kill();
+			carol?.Kill();
+			NetworkTransport.Shutdown();
+		}
+	}
+
+	// A full match: nine more connections, not named yet, stand between Alice and Bob in the server's
+	// list, and the relayed positions outgrow 1024 bytes. Alice still sees Bob move.
+	[Fact]
+	public void ClientFollowsAPlayerPastOnesNotSpawnedYetInAFullMatch() {
+		Process server = Start("server"), alice = null, bob = null;
+		try {
+			Assert.Equal("server on port 6789", server.StandardOutput.ReadLine());
+			alice = Start("client", "Alice");
+			var clock = Stopwatch.StartNew();
+			string AliceSees(Func<string, bool> wanted) {
+				string line;
+				while ((line = alice.StandardOutput.ReadLine()) != null && clock.Elapsed.TotalSeconds < 8 && !(line.StartsWith("players:") && wanted(line))) { }
+				return line;
+			}
+			Assert.Contains("Alice at", AliceSees(line => line.Contains("Alice at")));
+			NetworkTransport.Init();
+			int host = NetworkTransport.AddHost(new HostTopology(new ConnectionConfig(), 10), 0);
+			for (int i = 0; i < 9; i++) NetworkTransport.Connect(host, "127.0.0.1", 6789, 0, out byte error);
+			bob = Start("client", "Bob", "D");
+			bob.BeginOutputReadLine(); // read and dropped, so that Bob's log never blocks him
+			Func<string, bool> bobMoved = line => Regex.Match(line, @"Bob at \(([-\d.]+),") is { Success: true } m && float.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture) > 5;
+			Assert.True(bobMoved(AliceSees(bobMoved) ?? ""));
+		} finally {
+			server.Kill();
+			alice?.Kill();
 			bob?.Kill();
 			NetworkTransport.Shutdown();
 		}
