@@ -77,19 +77,19 @@ public class NetworkTests {
 			Assert.Equal("server on port 6789", server.StandardOutput.ReadLine());
 			alice = Start("client", "Alice");
 			var clock = Stopwatch.StartNew();
-			string AliceSees(Func<string, bool> wanted) {
-				string line;
-				while ((line = alice.StandardOutput.ReadLine()) != null && clock.Elapsed.TotalSeconds < 8 && !(line.StartsWith("players:") && wanted(line))) { }
-				return line;
+			bool AliceSees(Func<string, bool> wanted) {
+				for (string line; (line = alice.StandardOutput.ReadLine()) != null && clock.Elapsed.TotalSeconds < 8;) {
+					if (line.StartsWith("players:") && wanted(line)) return true;
+				}
+				return false;
 			}
-			Assert.Contains("Alice at", AliceSees(line => line.Contains("Alice at")));
+			Assert.True(AliceSees(line => line.Contains("Alice at")));
 			NetworkTransport.Init();
 			int host = NetworkTransport.AddHost(new HostTopology(new ConnectionConfig(), 10), 0);
 			for (int i = 0; i < 9; i++) NetworkTransport.Connect(host, "127.0.0.1", 6789, 0, out byte error);
 			bob = Start("client", "Bob", "D");
 			bob.BeginOutputReadLine(); // read and dropped, so that Bob's log never blocks him
-			Func<string, bool> bobMoved = line => Regex.Match(line, @"Bob at \(([-\d.]+),") is { Success: true } m && float.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture) > 5;
-			Assert.True(bobMoved(AliceSees(bobMoved) ?? ""));
+			Assert.True(AliceSees(line => Regex.Match(line, @"Bob at \(([-\d.]+),") is { Success: true } m && float.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture) > 5));
 		} finally {
 			server.Kill();
 			alice?.Kill();
