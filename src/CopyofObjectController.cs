@@ -63,8 +63,6 @@ public partial class CopyofObjectController : MonoBehaviour {
         Debug.Log(diff + ", " + alt + ", " + diffAbs + ", " + altAbs);
         Debug.Log("Current angle: " + currRotation + ", target angle: " + targetRotation + ", angular velocity: " + rotVel);
 
-        Rigidbody2D camRB = lightsaberHolder.GetComponent<Rigidbody2D>();
-
         //Player Movement
         if (Input.GetKey(KeyCode.W)) {
             posChange += FVec;

@@ -262,22 +262,21 @@ public partial class NetworkPlayerController : NetworkBehaviour {
 			float minToRot = ((absToRot < absToRotCW) ? toRot : toRotCW) * rotateSpeed;
 
 			//Apply rotation
-			Rigidbody2D bullshit = lightsaberHolder.gameObject.GetComponent<Rigidbody2D>();
+			Rigidbody2D holderRB = lightsaberHolder.gameObject.GetComponent<Rigidbody2D>();
 			if (keyRotate) {
 				// In key mode, holding an arrow turns at a fixed 360 degrees per second, and the
 				// mouse aim is ignored.
 				minToRot = 360 * r;
 			}
-			bullshit.angularVelocity = minToRot;
+			holderRB.angularVelocity = minToRot;
 			
 			//Put the multiplication by move speed here so it's cleaner
 			newVelocity.y = vin * moveSpeed * 100.0f;
 			newVelocity.x = hin * moveSpeed * 100.0f;
 			
 			//Apply the movement
-			Rigidbody2D bullshit2 = lightsaberHolder.gameObject.GetComponent<Rigidbody2D>();
 			// This caps the speed at 32 units per second whatever moveSpeed and deltaTime produce.
-			bullshit2.velocity = Vector3.ClampMagnitude(newVelocity, 32.0f); //set a speed limit to account for large scale speeds
+			holderRB.velocity = Vector3.ClampMagnitude(newVelocity, 32.0f); //set a speed limit to account for large scale speeds
 			
 			//Follower uses an independent rigidbody to follow, importantly without gimbal lock
 			follower.transform.position = lightsaberHolder.transform.position;

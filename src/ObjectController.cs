@@ -61,7 +61,6 @@ public partial class ObjectController : MonoBehaviour
 		//*Character movement and rotation changes*//
 		
 		//Use the score as a measure for how fast the game character can move
-		float greek_math = Mathf.Exp (-1 * ScoreManager.score / SpeedScaleMod);
 		// At score 0 the speed is about 19.79, falling toward 5.366. Rotation uses the same curve
 		// here.
 		float moveSpeed = 14.42f * Mathf.Exp (-3.722E-3f * ScoreManager.score) + 5.366f;
@@ -91,8 +90,8 @@ public partial class ObjectController : MonoBehaviour
 		float minToRot = ((absToRot < absToRotCW) ? toRot : toRotCW) * rotateSpeed;
 
 		//Apply rotation
-		Rigidbody2D bullshit = lightsaberHolder.GetComponent<Rigidbody2D>();
-		bullshit.angularVelocity = minToRot;
+		Rigidbody2D holderRB = lightsaberHolder.GetComponent<Rigidbody2D>();
+		holderRB.angularVelocity = minToRot;
 		
 		//Movement as is would be from wasd, like below
 		if (Input.GetKey(KeyCode.W))
@@ -113,11 +112,10 @@ public partial class ObjectController : MonoBehaviour
 		}
 		
 		//Apply the movement
-		Rigidbody2D bullshit2 = gameObject.GetComponent<Rigidbody2D>();
-		bullshit2.velocity = newVelocity;
+		Rigidbody2D rb = gameObject.GetComponent<Rigidbody2D>();
+		rb.velocity = newVelocity;
 		
 		//Lastly, make the follower match position exactly
-		Rigidbody2D bullshit3 = follower.GetComponent<Rigidbody2D>();
 		// Copying the position each frame keeps the follower on the holder without any rotation
 		// coupling.
 		follower.transform.position = gameObject.transform.position;

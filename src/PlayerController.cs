@@ -69,7 +69,6 @@ public partial class PlayerController : MonoBehaviour
 		lsc.offset = 								new Vector2(0.0f, newOffset);
 		
 		//Calculate the player's movement speed on a slower decay based on their score
-		float greek_math = Mathf.Exp (-1.0f*score/SpeedScaleMod);
 		float moveSpeed = 14.42f * Mathf.Exp (-3.722E-3f * score) + 5.366f; 
 		float rotateSpeed = 14.42f * Mathf.Exp (-3.722E-3f * score) + 5.366f; //An exponential decay, the same as the move speed
 		
@@ -78,8 +77,7 @@ public partial class PlayerController : MonoBehaviour
 		Vector3 mouse_position = Input.mousePosition;
 		Vector3 object_pos = Camera.main.WorldToScreenPoint(this.transform.localPosition);
 		Vector2 direction = new Vector2(mouse_position.x - object_pos.x, mouse_position.y - object_pos.y);
-		Rigidbody2D bullshit;
-		Rigidbody2D bullshit2;
+		Rigidbody2D rb;
 		
 		//Calculate how much to change rotation by based on the difference between current rotation and current desired rotation
 		float targetRot = Mathf.Atan2(direction.y, direction.x) * Mathf.Rad2Deg - 90;
@@ -96,7 +94,7 @@ public partial class PlayerController : MonoBehaviour
 		float minToRot = ((absToRot < absToRotCW) ? toRot : toRotCW) * rotateSpeed;
 		
 		//Apply the rotation required for the player
-		bullshit = gameObject.GetComponent<Rigidbody2D>();
+		rb = gameObject.GetComponent<Rigidbody2D>();
 		
 		//Fix for non-mouse, arrows keys replacing it
 		minToRot = 0.0f;
@@ -106,7 +104,7 @@ public partial class PlayerController : MonoBehaviour
 			minToRot -= 360.0f;
 		}
 		
-		bullshit.angularVelocity = minToRot;
+		rb.angularVelocity = minToRot;
 		
 		//Movement as is would be from wasd
 		if (Input.GetKey(KeyCode.W))
@@ -127,11 +125,9 @@ public partial class PlayerController : MonoBehaviour
 		}
 		
 		//Apply the movement
-		bullshit2 = gameObject.GetComponent<Rigidbody2D>();
-		bullshit2.velocity = newVelocity;
+		rb.velocity = newVelocity;
 		
 		//Make the follower match position exactly
-		Rigidbody2D bullshit3 = follower.GetComponent<Rigidbody2D>();
 		// Copying the position exactly keeps the follower on the player without inheriting its
 		// rotation.
 		follower.transform.position = gameObject.transform.position;
