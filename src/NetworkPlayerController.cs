@@ -74,10 +74,10 @@ public partial class NetworkPlayerController : NetworkBehaviour {
 		//Do rigidbody and collider work
 		lightsaberHolder.gameObject.GetComponent<Rigidbody2D>().centerOfMass = new Vector2(0.0f, 0.0f);
 
-		CapsuleCollider2D lsc = (CapsuleCollider2D)lightsaberHolder.gameObject.GetComponent<CapsuleCollider2D> ();
+		CapsuleCollider2D lsc = lightsaberHolder.gameObject.GetComponent<CapsuleCollider2D> ();
 		// The saber must pass through these walls, so collisions between them are turned off here.
 		Physics2D.IgnoreCollision(lsc, VWall.GetComponent<BoxCollider2D>());
-		Physics2D.IgnoreCollision(lsc, HWall.GetComponent<BoxCollider2D>());;
+		Physics2D.IgnoreCollision(lsc, HWall.GetComponent<BoxCollider2D>());
 
 		//If the local player has joined, toggle their active state on the server
 		if (isLocalPlayer) {
@@ -229,7 +229,7 @@ public partial class NetworkPlayerController : NetworkBehaviour {
 			lightsaber.transform.localPosition = new Vector3(0.0f, newOffset, 0.0f);
 			
 			//Extend collider to match the lightsaber in length and offset
-			CapsuleCollider2D lsc = (CapsuleCollider2D)lightsaberHolder.gameObject.GetComponent<CapsuleCollider2D> ();
+			CapsuleCollider2D lsc = lightsaberHolder.gameObject.GetComponent<CapsuleCollider2D> ();
 			// The collider length follows the sprite scale: 2.56 units at newScaleY 1.
 			lsc.size = 	new Vector2(0.5f, 2.56f * newScaleY);
 			lsc.offset = new Vector2(0.0f, newOffset);

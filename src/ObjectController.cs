@@ -54,7 +54,7 @@ public partial class ObjectController : MonoBehaviour
 		lightsaber.transform.localScale = new Vector3(1.0f, newScaleY, 1.0f);
 		
 		//Extend collider to match the lightsaber in length and offset
-		CapsuleCollider2D lsc = (CapsuleCollider2D)this.gameObject.GetComponent<CapsuleCollider2D> ();
+		CapsuleCollider2D lsc = this.gameObject.GetComponent<CapsuleCollider2D> ();
 		lsc.size = 							new Vector2(0.5f, 2.56f * newScaleY);
 		lsc.offset = 						new Vector2(0.0f, newOffset);
 		

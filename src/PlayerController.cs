@@ -31,9 +31,9 @@ public partial class PlayerController : MonoBehaviour
 		
 		//Some scuffed rigidbody stuff
 		this.gameObject.GetComponent<Rigidbody2D>().centerOfMass = new Vector2(0.0f, 0.0f);
-		CapsuleCollider2D c = (CapsuleCollider2D)this.gameObject.GetComponent<CapsuleCollider2D>();
+		CapsuleCollider2D c = this.gameObject.GetComponent<CapsuleCollider2D>();
 		Physics2D.IgnoreCollision(c, VWall.GetComponent<BoxCollider2D>());
-		Physics2D.IgnoreCollision(c, HWall.GetComponent<BoxCollider2D>());;
+		Physics2D.IgnoreCollision(c, HWall.GetComponent<BoxCollider2D>());
 	}
 	
 	// Update is called once per frame
@@ -63,7 +63,7 @@ public partial class PlayerController : MonoBehaviour
 		lightsaber.transform.localScale = new Vector3(1.0f, newScaleY, 1.0f);
 		
 		//Extend the player's collider to match the lightsaber
-		CapsuleCollider2D lsc = (CapsuleCollider2D)this.gameObject.GetComponent<CapsuleCollider2D> ();
+		CapsuleCollider2D lsc = this.gameObject.GetComponent<CapsuleCollider2D> ();
 		// The player's own collider is stretched to cover the blade: 2.56 units long at scale 1.
 		lsc.size = 									new Vector2(0.5f, 2.56f * newScaleY);
 		lsc.offset = 								new Vector2(0.0f, newOffset);
