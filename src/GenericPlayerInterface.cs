@@ -22,14 +22,14 @@ public partial class GenericPlayerInterface : MonoBehaviour {
 	
 	// Update is called once per frame
 	void Update () {
-        float newYScale = Mathf.Exp(-1 * score / ScaleMod) - 1;
-        newYScale *= ScaleMax;
-        float yWield = lightsaberBaseYScale - newYScale / 5;
-        float newYShift = lightsaberBaseOffset.y * (yWield - 1) / 2;
+        float scale = Mathf.Exp(-1 * score / ScaleMod) - 1;
+        scale *= ScaleMax;
+        float newScaleY = lightsaberBaseYScale - scale / 5;
+        float newYShift = lightsaberBaseOffset.y * (newScaleY - 1) / 2;
         newYShift = lightsaberBaseOffset.y + newYShift;
 
         Lightsaber.transform.localPosition = new Vector3(0, newYShift, 0);
-        Lightsaber.transform.localScale = new Vector3(1, yWield, 1);
+        Lightsaber.transform.localScale = new Vector3(1, newScaleY, 1);
        
         gameObject.transform.rotation = Quaternion.Euler(0, 0, angle);
 
