@@ -7,9 +7,9 @@ public class PlayerMotor : MonoBehaviour
     void Update()
     {
         // Scaling by deltaTime makes speed units per second, independent of frame rate.
-        float z = Input.GetAxis("Vertical") * speed * Time.deltaTime;
+        float y = Input.GetAxis("Vertical") * speed * Time.deltaTime;
         float x = Input.GetAxis("Horizontal") * speed * Time.deltaTime;
         // When WASD pressed push sprite in that direction
-        transform.Translate(x, z, 0);
+        transform.Translate(x, y, 0);
     }
 }
